@@ -24,6 +24,10 @@ public class SnakePiece : NetworkBehaviour
 
 	bool isLocal => userId == GameData.user_id;
 
+	public Vector2 Networkdirection { get => direction; set => direction = value; }
+	public string NetworkuserId { get => userId; set => userId = value; }
+	public bool NetworkisHead { get => isHead; set => isHead = value; }
+
 	void Awake()
 	{
 		defaultSize = transform.localScale;
