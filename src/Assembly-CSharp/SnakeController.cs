@@ -194,6 +194,8 @@ public class SnakeController : NetworkBehaviour
 
     void ChangeDir(Vector2 newDir) 
     {
+        if (!isLocalPlayer)
+            return;
         if (isServer)
             changeDir(newDir);
         else

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The jobs of DESIGN.md, each through the scene that the start builds; the engine stand-in is static, so one at a time.
+public class JobTests
+{
+    readonly Scene scene;
+    readonly StringWriter console = new StringWriter();
+    SnakeController host, opponent;
+
+    public JobTests()
+    {
+        Console.SetOut(console);
+        Scene.Load(new[] { "game-1", "7", "OwnerKey", "owner", "JoinerKey", "joiner", "0.5" });
+        scene = new Scene();
+    }
+
+    // Both players join as the start joins them; returns in the frame that says "Game Started".
+    void StartMatch(int maxFruits = 0)
+    {
+        scene.manager.maxFruits = maxFruits;
+        host = scene.Join("owner", true);
+        Application.Run(3);
+        opponent = scene.Join("joiner", false);
+        Application.Run(10.02f);
+    }
+
+    static Vector2 Head(SnakeController snake) => snake.snakePieces[0].transform.position;
+
+    static float RunUntilMoved(SnakeController snake)
+    {
+        var from = Head(snake);
+        float start = Time.time;
+        while (Head(snake) == from && Time.time - start < 1)
+            Application.Run(1 / 60f);
+        return Time.time - start;
+    }
+
+    [Fact]
+    public void Lobby()
+    {
+        Application.Run(0.1f);
+        Assert.Equal("Opponent abandoned the game", scene.statusText.text);
+        scene.Join("owner", true);
+        Application.Run(1.1f);
+        Assert.Equal("Waiting for another player...\nRemaining time: 119 seconds", scene.statusText.text);
+    }
+
+    [Fact]
+    public void MatchStart()
+    {
+        StartMatch(10);
+        var countdown = Enumerable.Range(1, 10).Reverse().Select(i => "Game starts in " + i).Append("Game Started");
+        Assert.Contains(string.Join(Environment.NewLine, countdown), console.ToString());
+        Assert.All(new[] { host, opponent }, snake => Assert.Equal(snake.startingLength, snake.snakePieces.Count));
+        Assert.Equal(10, UnityEngine.Object.FindObjectsOfType<Fruit>().Length);
+    }
+
+    [Fact]
+    public void Steering()
+    {
+        StartMatch();
+        scene.buttons.Up();
+        RunUntilMoved(host);
+        Assert.Equal(Vector2.up, host.curDirection);
+        Input.Press(KeyCode.LeftArrow);
+        RunUntilMoved(host);
+        Assert.Equal(-Vector2.right, host.curDirection);
+        Input.Press(KeyCode.RightArrow);
+        RunUntilMoved(host);
+        Assert.Equal(-Vector2.right, host.curDirection);
+        Assert.Equal(Vector2.right, opponent.curDirection);
+    }
+
+    [Fact]
+    public void Movement()
+    {
+        StartMatch();
+        RunUntilMoved(host);
+        var from = Head(host);
+        Assert.InRange(RunUntilMoved(host), host.movingInterval, host.movingInterval + 0.05f);
+        Assert.Equal(from + Vector2.right, Head(host));
+
+        Input.Press(KeyCode.UpArrow);
+        RunUntilMoved(host);
+        RunUntilMoved(host);
+        var corner = Head(host) - Vector2.up * 2;
+        Assert.Equal(new[] { corner + Vector2.up * 2, corner + Vector2.up, corner }, host.snakePieces.Select(p => (Vector2)p.transform.position));
+        Assert.Equal(new[] { Vector2.up, Vector2.up, new Vector2(-1, 1) }, host.snakePieces.Select(p => p.direction));
+
+        host.snakePieces[0].transform.position = new Vector2(corner.x, host.topEdge);
+        RunUntilMoved(host);
+        Assert.Equal(new Vector2(corner.x, host.botEdge), Head(host));
+    }
+
+    [Fact]
+    public void EatingAFruit()
+    {
+        StartMatch(1);
+        scene.manager.maxFruits = 0;
+        var fruit = scene.manager.spawnedFruits[0];
+        fruit.transform.position = Head(host) + Vector2.right * 2;
+        Application.Run(1);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<Fruit>());
+        Assert.Empty(scene.manager.spawnedFruits);
+        Assert.Equal(4, host.snakePieces.Count);
+        Assert.Equal(1, host.Score);
+    }
+
+    [Fact]
+    public void PieceLook()
+    {
+        StartMatch();
+        Input.Press(KeyCode.UpArrow);
+        RunUntilMoved(host);
+        var head = host.snakePieces[0];
+        var bend = host.snakePieces[1];
+        Assert.Equal("head (0, 1)", head.spriteRenderer.sprite.name);
+        Assert.Equal("body (-1, 1)", bend.spriteRenderer.sprite.name);
+        Assert.Equal(head.skin.headScaleMultiplier * Vector3.one, head.transform.localScale);
+        Assert.Equal(Vector3.one, bend.transform.localScale);
+        Assert.Equal(new[] { head.myColor, head.myBodyColor, head.enemyColor, head.enemyBodyColor },
+            new[] { host, opponent }.SelectMany(snake => snake.snakePieces.Take(2)).Select(piece => piece.spriteRenderer.color));
+    }
+
+    [Fact]
+    public void OpponentLeaves()
+    {
+        host = scene.Join("owner", true);
+        var early = scene.Join("joiner", false);
+        Application.Run(2);
+        NetworkServer.Destroy(early.gameObject);
+        Application.Run(1 / 60f);
+        Assert.Equal("Waiting for another player...", scene.statusText.text);
+        Application.Run(1);
+        Assert.StartsWith("Waiting for another player...\nRemaining time", scene.statusText.text);
+
+        opponent = scene.Join("joiner", false);
+        Application.Run(10.5f);
+        NetworkServer.Destroy(opponent.gameObject);
+        Application.Run(0.1f);
+        Assert.Equal("Opponent left the game", scene.statusText.text);
+    }
+}
