@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Web;
 using Mirror;
 using UnityEngine;
 using Xunit;
@@ -111,6 +114,73 @@ public class JobTests
         Assert.Empty(scene.manager.spawnedFruits);
         Assert.Equal(4, host.snakePieces.Count);
         Assert.Equal(1, host.Score);
+    }
+
+    // The wall stops after its first move and, once "Game Started" is cleared, stands across the mover's way.
+    void Crash(SnakeController mover, SnakeController wall)
+    {
+        wall.movingInterval = 1000;
+        Application.Run(1);
+        for (int i = 0; i < wall.snakePieces.Count; i++)
+            wall.snakePieces[i].transform.position = Head(mover) + new Vector2(2, 1 - i);
+        Application.Run(1);
+    }
+
+    static string FreeUrl()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        string url = $"http://localhost:{port}/";
+        Environment.SetEnvironmentVariable("VALIDATOR_URL", url);
+        return url;
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void CrashAndGameOver(bool hostCrashes)
+    {
+        using var validator = new HttpListener();
+        validator.Prefixes.Add(FreeUrl());
+        validator.Start();
+        Uri finalize = null;
+        validator.BeginGetContext(call =>
+        {
+            var context = validator.EndGetContext(call);
+            finalize = context.Request.Url;
+            context.Response.Close();
+        }, null);
+        StartMatch();
+        if (hostCrashes)
+            Crash(host, opponent);
+        else
+            Crash(opponent, host);
+
+        Assert.Equal(hostCrashes ? "Player 2 wins!" : "Player 1 wins!", scene.statusText.text);
+        Assert.True(scene.gameOverScreen.gameObject.activeSelf);
+        Assert.Equal(hostCrashes ? "You lose!" : "You win!", scene.gameOverScreen.resultText.text);
+        Assert.Equal("/finalize", finalize.AbsolutePath);
+        var query = HttpUtility.ParseQueryString(finalize.Query);
+        var names = new[] { "winnerPublicKey", "winnerUsername", "loserUsername", "gameAddress", "wager", "game_id", "masterId", "clientId" };
+        Assert.Equal((hostCrashes ? "JoinerKey joiner owner" : "OwnerKey owner joiner") + " game-1 50000000 7 owner joiner",
+            string.Join(" ", names.Select(name => query[name])));
+        Assert.Equal("Game processed", scene.gameOverScreen.processedText.text);
+        Assert.False(Application.Run(8.5f));
+        Assert.True(Application.Run(2));
+    }
+
+    [Fact]
+    public void UnreachableValidatorLeavesTheGameUnprocessedAndQuits()
+    {
+        FreeUrl();
+        StartMatch();
+        Crash(host, opponent);
+        Assert.Equal("Player 2 wins!", scene.statusText.text);
+        Assert.Null(scene.gameOverScreen.processedText.text);
+        Assert.False(Application.Run(8.5f));
+        Assert.True(Application.Run(2));
     }
 
     [Fact]

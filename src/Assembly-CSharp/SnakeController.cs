@@ -59,7 +59,7 @@ public class SnakeController : NetworkBehaviour
         ButtonSet.OnLeft += OnLeft;
         ButtonSet.OnRight += OnRight;
 
-        if(GameData.isMaster)
+        if(GameData.isMaster == isLocalPlayer)
             playerType = PlayerType.master;
         else
             playerType = PlayerType.slave;
@@ -448,7 +448,7 @@ public class SnakeController : NetworkBehaviour
 
                 isDead = true;
 
-                NetGameManager.instance.GameOver(playerType);
+                NetGameManager.instance.GameOver(playerType == PlayerType.master ? PlayerType.slave : PlayerType.master);
 
                 SFXManager.instance.PlayDeath();
             }
