@@ -12,9 +12,7 @@ public class Scene
     public GameOverScreen gameOverScreen;
     public ButtonSet buttons;
     public NetGameManager manager;
-    public SnakeSkinScriptable skin;
-    public SnakePiece piecePrefab;
-    public GameObject playerPrefab;
+    GameObject playerPrefab;
 
     // GameData from the command line: <game address> <bet id> <owner key> <owner id> <joiner key> <joiner id> <wager>;
     // the host is the bet's owner.
@@ -54,13 +52,13 @@ public class Scene
         // Blank placeholder sprites, named for their direction: heads for the four sides, bodies for them and the bends.
         Vector2[] sides = { Vector2.right, -Vector2.right, Vector2.up, -Vector2.up };
         Vector2[] bends = { new Vector2(1, 1), new Vector2(1, -1), new Vector2(-1, 1), new Vector2(-1, -1) };
-        skin = new SnakeSkinScriptable
+        var skin = new SnakeSkinScriptable
         {
             head = sides.Select(d => new SkinData { direction = d, sprite = new Sprite { name = "head " + d } }).ToArray(),
             body = sides.Concat(bends).Select(d => new SkinData { direction = d, sprite = new Sprite { name = "body " + d } }).ToArray()
         };
 
-        piecePrefab = Prefab("SnakePiece").AddComponent<SnakePiece>();
+        var piecePrefab = Prefab("SnakePiece").AddComponent<SnakePiece>();
         piecePrefab.skin = skin;
         piecePrefab.spriteRenderer = piecePrefab.gameObject.AddComponent<SpriteRenderer>();
         piecePrefab.myColor = new Color(0.2f, 0.6f, 1);
