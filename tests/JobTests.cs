@@ -79,6 +79,13 @@ public class JobTests
         RunUntilMoved(host);
         Assert.Equal(-Vector2.right, host.curDirection);
         Assert.Equal(Vector2.right, opponent.curDirection);
+
+        // Within one move: the turn back is against the queued turn, and is refused.
+        scene.buttons.Up();
+        scene.buttons.Down();
+        RunUntilMoved(host);
+        RunUntilMoved(host);
+        Assert.Equal(Vector2.up, host.curDirection);
     }
 
     [Fact]

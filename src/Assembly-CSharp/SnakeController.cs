@@ -206,7 +206,8 @@ public class SnakeController : NetworkBehaviour
 
     void changeDir(Vector2 newDir)
     {
-        if (curDirection == -newDir)
+        Vector2 lastDir = moveInputQueue.Count > 0 ? moveInputQueue[moveInputQueue.Count - 1] : curDirection;
+        if (lastDir == -newDir)
             return;
         moveInputQueue.Add(newDir);
     }
