@@ -176,11 +176,11 @@ public class NetGameManager : NetworkBehaviour
     {
         if (gameOver)
             return;
-        SetStatusText("Player " + ((int)winner == 0 ? "1" : "2") + " wins!");
+        SetStatusText("Player " + (winner == PlayerType.master ? "1" : "2") + " wins!");
         Debug.Log("Game Over " + winner.ToString());
         gameOver = true;
         
-        string winnerKey = (int)winner == 0 ? "master" : "client";
+        string winnerKey = winner == PlayerType.master ? "master" : "client";
         StartCoroutine(CoroutineGameOver(winnerKey));
         RpcGameOver(winnerKey);
     }
