@@ -24,7 +24,6 @@ public class SnakeController : NetworkBehaviour
 
     private float moveTimer;
 
-    // --- Client-side prediction additions ---
     List<Vector2> moveInputQueue = new List<Vector2>();
     private float lastServerUpdateTime = 0f;
 
@@ -239,7 +238,6 @@ public class SnakeController : NetworkBehaviour
 
         // 2) Move each segment locally
         Vector2 prevHeadPos = snakePieces[0].transform.position;
-        Vector2 prevTailPos = snakePieces[snakePieces.Count - 1].transform.position;
 
         // Reverse loop, so non-head segments follow
         for (int i = snakePieces.Count - 1; i > 0; i--)
