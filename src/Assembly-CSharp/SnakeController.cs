@@ -196,14 +196,14 @@ public class SnakeController : NetworkBehaviour
         if (!isLocalPlayer)
             return;
         if (isServer)
-            changeDir(newDir);
+            QueueDir(newDir);
         else
             CmdChangeDir(newDir);
 
         SFXManager.instance.PlayTurn();
     }
 
-    void changeDir(Vector2 newDir)
+    void QueueDir(Vector2 newDir)
     {
         Vector2 lastDir = moveInputQueue.Count > 0 ? moveInputQueue[moveInputQueue.Count - 1] : curDirection;
         if (lastDir == -newDir)
@@ -214,7 +214,7 @@ public class SnakeController : NetworkBehaviour
     [Command]
     void CmdChangeDir(Vector2 newDir)
     {
-        changeDir(newDir);
+        QueueDir(newDir);
     }
 
     // Client-side prediction: simulate the next move locally.
