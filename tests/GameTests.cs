@@ -10,14 +10,14 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs of DESIGN.md, each through the scene that the start builds; the engine stand-in is static, so one at a time.
-public class JobTests
+// The game played through the scene that the start builds; the engine stand-in is static, so one at a time.
+public class GameTests
 {
     readonly Scene scene;
     readonly StringWriter console = new StringWriter();
     SnakeController host, opponent;
 
-    public JobTests()
+    public GameTests()
     {
         Console.SetOut(console);
         Scene.Load(new[] { "game-1", "7", "OwnerKey", "owner", "JoinerKey", "joiner", "0.5" });
